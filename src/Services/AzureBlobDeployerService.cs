@@ -2,7 +2,6 @@ using System.Security.Cryptography;
 using Azure.Storage.Blobs;
 using Azure.Storage.Blobs.Models;
 using StatiGen.Core;
-using StatiGen.Core.Exceptions;
 using StatiGen.Core.Extensions;
 using StatiGen.Core.Models.Data;
 using StatiGen.Core.Models.Deployment;
