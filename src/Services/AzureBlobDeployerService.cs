@@ -72,20 +72,25 @@ public class AzureBlobDeployerService : IAzureBlobDeployerService
         var removeActions = actions.Where(x => x.Action == "remove").ToList();
         var updateActions = actions.Where(x => x.Action == "update").ToList();
 
-        var destinationsToRemove = removeActions.Select(x => x.Destination).ToList();
-        var destinationsToUpdate = updateActions.Select(x => x.Destination).ToList();
+        // The prefix is trimmed of one leading and trailing slash, e.g. "/assets/" and "a.css"
+        // give "assets/a.css".
+        var prefix = site.DeployerOptions.ContainsKey("pathPrefix") && site.DeployerOptions["pathPrefix"] != string.Empty
+            ? RemoveSlashes(site.DeployerOptions["pathPrefix"]) + "/"
+            : string.Empty;
+
+        // Blob names are compared as the upload step below writes them: prefixed, case kept.
+        var destinationsToRemove = removeActions.Select(x => prefix + x.Destination).ToList();
+        var destinationsToUpdate = updateActions.Select(x => prefix + x.Destination).ToList();
 
         var removeBlobs = new List<BlobItem>();
 
         //Compare all the blobs and check if they are needed, remove them if not
         foreach (var blobItem in remoteBlobs)
         {
-            // Names are lower-cased before matching, while destinations are compared as given, so
-            // a blob with capitals never matches and is marked for deletion.
-            var removeBlob = destinationsToRemove.Contains(blobItem.Name.ToLowerInvariant());
+            var removeBlob = destinationsToRemove.Contains(blobItem.Name);
             // Any blob not among the update destinations is deleted, whether or not a remove
             // action names it.
-            if (!destinationsToUpdate.Contains(blobItem.Name.ToLowerInvariant()))
+            if (!destinationsToUpdate.Contains(blobItem.Name))
             {
                 removeBlob = true;
             }
@@ -135,21 +140,14 @@ public class AzureBlobDeployerService : IAzureBlobDeployerService
                 continue;
             }
 
-            var blobName = updateAction.Destination;
-            // The prefix is trimmed of one leading and trailing slash, e.g. "/assets/" and "a.css"
-            // give "assets/a.css".
-            if (site.DeployerOptions.ContainsKey("pathPrefix") && site.DeployerOptions["pathPrefix"] != string.Empty)
-            {
-                blobName = RemoveSlashes(site.DeployerOptions["pathPrefix"]) + "/" +
-                           blobName;
-            }
+            var blobName = prefix + updateAction.Destination;
 
             var blobMd5 = Md5BytesFromBytes(bytes);
 
             var blobUpload = true;
             var blobRemove = false;
 
-            // This lookup is case-sensitive and uses the prefixed name, unlike the deletion check
+            // This lookup is case-sensitive and uses the prefixed name, like the deletion check
             // above.
             var existingBlob = remoteBlobs.FirstOrDefault(x => x.Name == blobName);
             if (existingBlob != null)
