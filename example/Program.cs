@@ -29,9 +29,9 @@ if (args.Length == 0)
 }
 
 var deployer = deployers.FirstOrDefault(x => x.Name == args[0] || x.Identifier.ToString() == args[0]);
-if (deployer == null || args.Length < 3 || (args[1] != "all" && args[1] != "changes"))
+if (deployer == null || args.Length < 3 || (args[1] != "all" && args[1] != "changes") || !Directory.Exists(args[2]))
 {
-    Console.Error.WriteLine("usage: <deployer name or identifier> <all|changes> <folder> [key=value ...]");
+    Console.Error.WriteLine("usage: <deployer name or identifier> <all|changes> <existing folder> [key=value ...]");
     return 2;
 }
 
