@@ -79,6 +79,18 @@ public class BlobSyncTests : IDisposable
     }
 
     [Fact]
+    public void RemoveAndUpdateOfOneDestination_UploadsItAgain()
+    {
+        var page = Update("index.html", "<h1>Home</h1>");
+        Deploy(page);
+
+        var log = Deploy(new ActionObject { Action = "remove", Destination = "index.html", SiteIds = page.SiteIds }, page);
+
+        Assert.Contains("Information: Creating: index.html as the file does not exist.", log);
+        Assert.Equal(new[] { "index.html" }, Blobs());
+    }
+
+    [Fact]
     public void IgnorePathsForDelete_KeepsBlobsUnderThem()
     {
         _site.DeployerOptions["ignorePathsForDelete"] = "media,fonts";

@@ -122,6 +122,7 @@ public class AzureBlobDeployerService : IAzureBlobDeployerService
                 _deployLogService.Information(deploy.Id,
                     "Delete: " + remove.Name + " as the file no longer exists locally.");
                 client.DeleteBlobIfExists(remove.Name);
+                remoteBlobs.Remove(remove);
             }
         }
 
