@@ -226,11 +226,9 @@ public class AzureBlobDeployerService : IAzureBlobDeployerService
 
     private byte[] Md5BytesFromBytes(byte[] bytes)
     {
-        using (var md5 = System.Security.Cryptography.MD5.Create())
+        using (var md5 = MD5.Create())
         {
-            var hash = md5.ComputeHash(bytes);
-
-            return hash;
+            return md5.ComputeHash(bytes);
         }
     }
 }
